@@ -56,7 +56,7 @@ namespace IxvaLin_Desktop
             webView1.Height = 768;
 
             Directory.GetCurrentDirectory();
-            webView1.Navigate("https://ups-portal.example");
+            webView1.Navigate(Properties.Settings.Default.PortalUrl);
 
             webView1.NavigationCompleted += WebView1_NavigationCompleted;
 
@@ -65,7 +65,7 @@ namespace IxvaLin_Desktop
         private void WebView1_NavigationCompleted(object sender, Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT.WebViewControlNavigationCompletedEventArgs e)
         {
             string a = e.Uri.ToString();
-            string b = "https://ups-portal.example/home";
+            string b = Properties.Settings.Default.PortalUrl + "/home";
 
 
             // The completed URI must equal the home page exactly, with no query or trailing slash.
@@ -145,7 +145,7 @@ namespace IxvaLin_Desktop
 
         private static void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
-            var urlr = "https://ups-portal.example/api/desliga/" + IDNB ;
+            var urlr = Properties.Settings.Default.PortalUrl + "/api/desliga/" + IDNB ;
             var client = new WebClient();
             var content = client.DownloadString(urlr);
             var result = JsonSerializer.Deserialize<desligamento>(content, null);
@@ -167,10 +167,10 @@ namespace IxvaLin_Desktop
 
 
                 Info = "";
-                Info = sPort.ReadExisting();
+                Info = sPort.BytesToRead > 0 ? sPort.ReadExisting() : "";
 
-                DoWork();
                 SetTimerB();
+                DoWork();
 
             }
             else
@@ -182,7 +182,7 @@ namespace IxvaLin_Desktop
 
 
                 Info = "";
-                Info = sPort.ReadExisting();
+                Info = sPort.BytesToRead > 0 ? sPort.ReadExisting() : "";
 
                 DoWork();
 
@@ -195,12 +195,11 @@ namespace IxvaLin_Desktop
 
             if (dstart != "")
             {
-                string atualtime = DateTime.Now.ToString("hh:mm");
+                string atualtime = DateTime.Now.ToString("HH:mm");
 
                 System.Console.WriteLine(atualtime);
 
-                // Exact string match against "hh:mm", a 12-hour clock with no AM/PM, so 2:05 PM
-                // formats as "02:05" and dstart must use that form. With bTimer ticking every 15
+                // Exact string match against "HH:mm", the 24-hour clock. With bTimer ticking every 15
                 // s, the command is written on every tick within the matching minute, up to four
                 // times.
                 if (atualtime == dstart)
@@ -249,7 +248,7 @@ namespace IxvaLin_Desktop
             try
             {
                 using (var client = new WebClient())
-                using (client.OpenRead("https://ups-portal.example"))
+                using (client.OpenRead(Properties.Settings.Default.PortalUrl))
                     return true;
             }
             catch
@@ -263,7 +262,7 @@ namespace IxvaLin_Desktop
 
 
 
-            string conString = "Server=db.example;Database=ebdb;Uid=YOUR_DB_USER;Pwd=YOUR_DB_PASSWORD";
+            string conString = Properties.Settings.Default.ConnectionString;
             var sql = "UPDATE real_status SET ip_voltage=@a, ip_fault=@b, op_voltage=@c, op_current=@d, ip_frequency=@e, battery=@f, temperature=@g, final=@h, updated_at=@k WHERE idNobreak=@j";
 
 
@@ -422,7 +421,7 @@ namespace IxvaLin_Desktop
 
             }
             Info = "";
-            Info = sPort.ReadExisting();
+            Info = sPort.BytesToRead > 0 ? sPort.ReadExisting() : "";
 
 
         }
