@@ -14,7 +14,7 @@ gcc -shared -fPIC -o run/ptyfix.so stubs/ups/ptyfix.c -ldl
 dotnet build -nologo -v q stubs/Portal -o run/portal-bin
 cp -n stubs/Portal/home.html run/portal/
 pkill -f 'link=COM3|Portal.exe' || true
-cd run
+cd run && touch ups.log
 [ -f status.txt ] || echo '(230.0 230.0 220.0 020 60.0 2.25 35.0 00001001' > status.txt
 socat pty,raw,echo=0,link=COM3 EXEC:../stubs/ups/ups.sh > socat.log 2>&1 &
 mono portal-bin/Portal.exe portal $PORTAL/ > portal.log 2>&1 &
