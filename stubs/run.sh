@@ -12,7 +12,7 @@ mysql ebdb < src/schema.sql
 mysql ebdb -e "INSERT IGNORE INTO real_status (idNobreak) VALUES (5)"
 gcc -shared -fPIC -o run/ptyfix.so stubs/ups/ptyfix.c -ldl
 dotnet build -nologo -v q stubs/Portal -o run/portal-bin
-cp -n stubs/Portal/home.html run/portal/
+cp -u stubs/Portal/home.html run/portal/
 pkill -f 'link=COM3|Portal.exe' || true
 cd run && touch ups.log
 [ -f status.txt ] || echo '(230.0 230.0 220.0 020 60.0 2.25 35.0 00001001' > status.txt
