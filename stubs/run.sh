@@ -18,10 +18,11 @@ cd run && touch ups.log
 [ -f status.txt ] || echo '(230.0 230.0 220.0 020 60.0 2.25 35.0 00001001' > status.txt
 socat pty,raw,echo=0,link=COM3 EXEC:../stubs/ups/ups.sh > socat.log 2>&1 &
 mono portal-bin/Portal.exe portal $PORTAL/ > portal.log 2>&1 &
-until [ -e COM3 ] && (exec 3<>/dev/tcp/127.0.0.1/8085) 2>/dev/null; do sleep 0.2; done
+until [ -e COM3 ] && (exec 3<>/dev/tcp/127.0.0.1/${PORTAL##*:}) 2>/dev/null; do sleep 0.2; done
 if [ -z "$DISPLAY" ]; then
   Xvfb :99 -screen 0 1280x800x24 > /dev/null 2>&1 &
   export DISPLAY=:99
+  until [ -e /tmp/.X11-unix/X99 ]; do sleep 0.2; done
 fi
 export MONO_IOMAP=all
 if [ "$1" = test ]; then
