@@ -160,6 +160,13 @@ namespace IxvaLin_Desktop
                 dstart = result.start;
                 dend = result.end;
 
+                SetTimerB();
+                // While a DoWork loop runs, the port and Info are its own.
+                if (working == 1)
+                {
+                    return;
+                }
+
                 if (!sPort.IsOpen)
                 {
                     sPort.Open();
@@ -169,12 +176,15 @@ namespace IxvaLin_Desktop
                 Info = "";
                 Info = sPort.BytesToRead > 0 ? sPort.ReadExisting() : "";
 
-                SetTimerB();
                 DoWork();
 
             }
             else
             {
+                if (working == 1)
+                {
+                    return;
+                }
                 if (!sPort.IsOpen)
                 {
                     sPort.Open();
@@ -257,6 +267,8 @@ namespace IxvaLin_Desktop
             }
         }
 
+        private static int working = 0;
+
         private static void DoWork()
         {
 
@@ -267,10 +279,16 @@ namespace IxvaLin_Desktop
 
 
 
-            // Any failure of the probe request counts as offline and skips the whole cycle.
-            if (CheckInternetCnn())
+            // One loop at a time: a tick while it runs starts no other.
+            if (Interlocked.Exchange(ref working, 1) == 1)
+            {
+                return;
+            }
+            try
             {
 
+                // Any failure of the probe request counts as offline and ends the loop.
+                while (CheckInternetCnn())
                 {
                     MySqlConnection conn = new MySqlConnection(conString);
                     MySqlCommand cmd = conn.CreateCommand();
@@ -294,18 +312,17 @@ namespace IxvaLin_Desktop
                     while (Reader.Read())
                     {
 
-                        // Rows whose cmd is "SR" are skipped. CMD is overwritten per row, so only
-                        // the last other row read is sent. The DELETE below removes every non-"SR"
-                        // row for this unit.
+                        // Rows whose cmd is "SR" are skipped. Every other row is added to CMD, so all
+                        // are sent in the order read before the DELETE below removes them.
                         if (Reader["cmd"].ToString() != "SR")
                         {
                             if (Reader["time"].ToString() != "")
                             {
-                                CMD = Reader["cmd"] + Reader["time"].ToString() + '\r';
+                                CMD += Reader["cmd"] + Reader["time"].ToString() + '\r';
                             }
                             else
                             {
-                                CMD = Reader["cmd"].ToString() + '\r';
+                                CMD += Reader["cmd"].ToString() + '\r';
 
 
                             }
@@ -396,17 +413,19 @@ namespace IxvaLin_Desktop
 
                     }
 
-                    // DoWork calls itself after each status poll, so it loops until a command is
-                    // sent or the connectivity check fails. aTimer keeps firing every 30 s
-                    // regardless, and each tick starts another loop.
+                    // DoWork polls again after each status poll, so it loops until a command is
+                    // sent or the connectivity check fails; the next aTimer tick starts it again.
                     Thread.Sleep(1600);
-                    DoWork();
 
 
 
 
                 }
 
+            }
+            finally
+            {
+                working = 0;
             }
 
 

@@ -93,6 +93,9 @@ namespace IxvaLin_Desktop.Tests
             loop.Start();
             Wait(() => Sql(Fields).ToString().StartsWith("231.5 190.0 219.5 034 59.9 2.21 38.5 00001010 "));
             Assert.True((DateTime)Sql("SELECT updated_at FROM real_status WHERE idNobreak = 5") > DateTime.Now.AddSeconds(-5));
+            var second = new Thread(Tick) { IsBackground = true };
+            second.Start();
+            Assert.True(second.Join(5000));
 
             File.WriteAllText("status.txt", "(1 2 3");
             Thread.Sleep(3000);
@@ -107,12 +110,12 @@ namespace IxvaLin_Desktop.Tests
         }
 
         [Fact]
-        public void SendsTheLastQueuedCommand()
+        public void SendsTheQueuedCommands()
         {
             Sql("DELETE FROM cmds");
             Sql("INSERT INTO cmds (id_nb, cmd, time) VALUES (5, @0, @1), (5, @2, @3), (5, @4, @5), (7, @6, @7)", "SR", "", "S.2R", "0030", "T", "02", "D", "");
             Tick();
-            Assert.Equal("T02", Log().Last());
+            Assert.Equal(new[] { "S.2R0030", "T02" }, Log().Skip(Log().Length - 2));
             Assert.Equal("5SR,7D", Sql("SELECT GROUP_CONCAT(id_nb, cmd ORDER BY id_nb) FROM cmds"));
         }
 
@@ -128,7 +131,7 @@ namespace IxvaLin_Desktop.Tests
             File.WriteAllText("portal/desliga/5.json", "{\"start\":\"" + DateTime.Now.ToString("HH:mm") + "\",\"end\":\"0003\"}");
             var loop = new Thread(Tick) { IsBackground = true };
             loop.Start();
-            Wait(() => Timer("bTimer") != null);
+            Wait(() => Log().Skip(sent).Contains("Q1"));
             File.Delete("portal/desliga/5.json");
             Call("OnTimedEventB", null, null);
             Timer("bTimer").Stop();
