@@ -64,13 +64,13 @@ namespace IxvaLin_Desktop
 
         private void WebView1_NavigationCompleted(object sender, Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT.WebViewControlNavigationCompletedEventArgs e)
         {
-            string a = e.Uri.ToString();
-            string b = Properties.Settings.Default.PortalUrl + "/home";
+            string completedUrl = e.Uri.ToString();
+            string homeUrl = Properties.Settings.Default.PortalUrl + "/home";
 
 
             // The completed URI must equal the home page exactly, with no query or trailing slash.
             // The getInfo result replaces config.txt outright.
-            if (a == b)
+            if (completedUrl == homeUrl)
             {
                 string directory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + @"\TSShara";
                 if (!System.IO.Directory.Exists(directory))
@@ -86,9 +86,9 @@ namespace IxvaLin_Desktop
 
 
 
-                string script = this.webView1.InvokeScript("getInfo");
+                string pageInfo = this.webView1.InvokeScript("getInfo");
                 string whatToWrite = System.IO.File.ReadAllText(configFile);
-                whatToWrite = script;
+                whatToWrite = pageInfo;
                 System.Console.WriteLine(whatToWrite);
                 System.IO.File.WriteAllText(configFile, whatToWrite);
             }
