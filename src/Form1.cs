@@ -87,10 +87,8 @@ namespace IxvaLin_Desktop
 
 
                 string pageInfo = this.webView1.InvokeScript("getInfo");
-                string whatToWrite = System.IO.File.ReadAllText(configFile);
-                whatToWrite = pageInfo;
-                System.Console.WriteLine(whatToWrite);
-                System.IO.File.WriteAllText(configFile, whatToWrite);
+                System.Console.WriteLine(pageInfo);
+                System.IO.File.WriteAllText(configFile, pageInfo);
             }
 
         }
