@@ -146,7 +146,7 @@ namespace IxvaLin_Desktop
             var urlr = Properties.Settings.Default.PortalUrl + "/api/desliga/" + IDNB ;
             var client = new WebClient();
             var content = client.DownloadString(urlr);
-            var result = JsonSerializer.Deserialize<desligamento>(content, null);
+            var result = JsonSerializer.Deserialize<desligamento>(content);
 
 
 
